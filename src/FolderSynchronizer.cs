@@ -1,0 +1,399 @@
+    using System;
+    using System.IO;
+    using System.Xml;
+    using System.Collections;
+
+    /// <summary>
+    /// One pass per Run: load the saved state, collect local changes, compare the remote revision
+    /// with the stored one, then pull and/or push and save the new state. The state file and the
+    /// excluded file at the root are never uploaded.
+    /// </summary>
+    public sealed class FolderSynchronizer
+    {
+        public FolderSynchronizer(string folder, ISyncRemote remote)
+        {
+            this.remote = remote;
+            this.rootFolder = folder;
+            this.stateFilePath = Path.Combine(folder, StringTable.Lookup(1269178507));
+            this.excludedFilePath = Path.Combine(folder, StringTable.Lookup(1269178551));
+        }
+
+        /// <summary>
+        /// State format: Int64 local ticks followed by Int32 revision. If the file cannot be
+        /// opened, the result is 0 and 0, which is treated as never synced. A truncated file makes
+        /// BinaryReader throw EndOfStreamException.
+        /// </summary>
+        private SyncState LoadState()
+        {
+            FileStream fileStream;
+            SyncState result = new SyncState(0L, 0);
+            try
+            {
+                fileStream = File.OpenRead(this.stateFilePath);
+            }
+            catch
+            {
+                return result;
+            }
+            BinaryReader binaryReader = new BinaryReader(fileStream);
+            result.ew = binaryReader.ReadInt64();
+            result.ev = binaryReader.ReadInt32();
+            binaryReader.Close();
+            return result;
+        }
+
+        public void SaveState(int revision)
+        {
+            FileStream fileStream;
+            // Local time, matching the File.GetLastWriteTime values it is later compared against.
+            // If the file cannot be opened the save is skipped, and the next run starts from the
+            // old state.
+            long ticks = DateTime.Now.Ticks;
+            try
+            {
+                fileStream = File.Open(this.stateFilePath, FileMode.Create);
+            }
+            catch
+            {
+                return;
+            }
+            BinaryWriter binaryWriter = new BinaryWriter(fileStream);
+            binaryWriter.Write(ticks);
+            binaryWriter.Write(revision);
+            binaryWriter.Close();
+        }
+
+        private void ListFiles()
+        {
+            ArrayList arrayList = new ArrayList();
+            this.ListFilesRecursive(this.rootFolder, arrayList);
+        }
+
+        private void ListFilesRecursive(string folder, ArrayList list)
+        {
+            string[] files = Directory.GetFiles(folder);
+            string[] entries = files;
+            for (int i = 0; i < entries.Length; i++)
+            {
+                string text = entries[i];
+                if (!(text == this.stateFilePath) && !(text == this.excludedFilePath))
+                {
+                    list.Add(text.Replace(this.rootFolder, string.Empty).Trim(new char[]
+                    {
+                        '\\'
+                    }));
+                }
+            }
+            entries = Directory.GetDirectories(folder);
+            string[] directories = entries;
+            for (int i = 0; i < directories.Length; i++)
+            {
+                string subFolder = directories[i];
+                this.ListFilesRecursive(subFolder, list);
+            }
+        }
+
+        /// <summary>
+        /// Valid only after CollectChangedFiles has run. Before that, changedFiles is null.
+        /// </summary>
+        public bool HasPendingFiles()
+        {
+            return this.changedFiles.Length > 0;
+        }
+
+        private FileEntry[] ReadEntries(string path)
+        {
+            ArrayList arrayList = new ArrayList();
+            XmlTextReader xmlTextReader = new XmlTextReader(path);
+            // With no resolver, external entities and DTDs are not fetched.
+            xmlTextReader.XmlResolver = null;
+            while (xmlTextReader.Read())
+            {
+                xmlTextReader.MoveToContent();
+                if (xmlTextReader.NodeType == XmlNodeType.Element && xmlTextReader.Name == StringTable.Lookup(1269178529))
+                {
+                    while (xmlTextReader.Read())
+                    {
+                        xmlTextReader.MoveToContent();
+                        if (xmlTextReader.NodeType == XmlNodeType.Element && xmlTextReader.Name == StringTable.Lookup(1269178453))
+                        {
+                            // A missing attribute leaves Name null or LastModified 0.
+                            // Convert.ToInt64 throws FormatException on a non-numeric value.
+                            FileEntry value = default(FileEntry);
+                            if (xmlTextReader.MoveToAttribute(StringTable.Lookup(1269178433)))
+                            {
+                                value.Name = xmlTextReader.Value;
+                            }
+                            if (xmlTextReader.MoveToAttribute(StringTable.Lookup(1269178444)))
+                            {
+                                value.LastModified = Convert.ToInt64(xmlTextReader.Value);
+                            }
+                            arrayList.Add(value);
+                        }
+                    }
+                }
+            }
+            xmlTextReader.Close();
+            FileEntry[] array = new FileEntry[arrayList.Count];
+            arrayList.CopyTo(array);
+            return array;
+        }
+
+        private bool DownloadEntry(FileEntry entry)
+        {
+            string text = Path.Combine(this.rootFolder, entry.Name.Trim(new char[]
+            {
+                '\\'
+            }));
+            // Names that resolve outside the root, such as ones containing "..", are skipped.
+            if (!this.IsInsideRoot(text))
+            {
+                return false;
+            }
+            this.remote.CopyFile(entry.Name, this.rootFolder);
+            // Entry ticks are applied as UTC. Clearing Archive keeps the file from counting as a
+            // local change on the next scan.
+            File.SetLastWriteTimeUtc(text, new DateTime(entry.LastModified));
+            FileAttributes attributes = File.GetAttributes(text);
+            attributes &= ~FileAttributes.Archive;
+            File.SetAttributes(text, attributes);
+            return true;
+        }
+
+        private bool ApplyRemoteChanges()
+        {
+            bool result = true;
+            // The stored local ticks are converted to UTC before asking the remote. Entry times
+            // are treated as UTC throughout.
+            FileEntry[] array = this.remote.FetchUpdates(new DateTime(this.state.ew).ToUniversalTime().Ticks);
+            Console.Out.WriteLine(StringTable.Lookup(1269178471));
+            FileEntry[] entries = array;
+            for (int i = 0; i < entries.Length; i++)
+            {
+                FileEntry entry = entries[i];
+                string text = Path.Combine(this.rootFolder, entry.Name.Trim(new char[]
+                {
+                    '\\'
+                }));
+                if (!this.IsInsideRoot(text))
+                {
+                    continue;
+                }
+                // GetLastWriteTime does not throw for a missing file, so the Exists check is what
+                // forces 0 there.
+                DateTime lastWriteTime = File.GetLastWriteTime(text);
+                long num = 0L;
+                if (File.Exists(text))
+                {
+                    num = lastWriteTime.Ticks;
+                }
+                // A file written after the last sync counts as a local edit. The newer timestamp
+                // decides which copy wins.
+                bool changedLocally = num > this.state.ew;
+                if (changedLocally)
+                {
+                    Console.Out.WriteLine(StringTable.Lookup(1269178369) + entry.Name);
+                    if (new DateTime(entry.LastModified).ToLocalTime().Ticks > num)
+                    {
+                        Console.Out.WriteLine(StringTable.Lookup(1269178430));
+                        this.DownloadEntry(entry);
+                        // PushLocalChanges skips any changed file whose root-stripped path is a
+                        // key here. Hashtable.Add throws if the same name appears twice in one
+                        // pass.
+                        this.downloadedFiles.Add(entry.Name, 0);
+                        this.ClearArchiveFlag(text);
+                    }
+                    else
+                    {
+                        Console.Out.WriteLine(StringTable.Lookup(1269179378));
+                    }
+                }
+                else
+                {
+                    // There is no local edit, so the remote copy overwrites unconditionally.
+                    Console.Out.WriteLine(StringTable.Lookup(1269179273) + entry.Name);
+                    this.DownloadEntry(entry);
+                    this.ClearArchiveFlag(text);
+                }
+            }
+            Console.Out.WriteLine(result ? StringTable.Lookup(1269179219) : StringTable.Lookup(1269179326));
+            return result;
+        }
+
+        /// <summary>
+        /// A trailing separator is added so that a sibling like "C:\data2\f" does not match root
+        /// "C:\data". The comparison ignores case, and an empty root means the current directory.
+        /// </summary>
+        private bool IsInsideRoot(string path)
+        {
+            string root = Path.GetFullPath(this.rootFolder.Length == 0 ? "." : this.rootFolder).TrimEnd(new char[]
+            {
+                Path.DirectorySeparatorChar,
+                Path.AltDirectorySeparatorChar
+            }) + Path.DirectorySeparatorChar;
+            return Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);
+        }
+
+        private void ClearArchiveFlag(string path)
+        {
+            FileAttributes attributes = File.GetAttributes(path);
+            attributes &= ~FileAttributes.Archive;
+            File.SetAttributes(path, attributes);
+        }
+
+        private bool PushLocalChanges()
+        {
+            bool result = true;
+            Console.Out.WriteLine(StringTable.Lookup(1269179204));
+            string[] array = this.changedFiles;
+            for (int i = 0; i < array.Length; i++)
+            {
+                string text = array[i];
+                // Stripping the root leaves the relative path. Its directory part is passed to the
+                // remote as the target folder.
+                string key = text.Replace(this.rootFolder, string.Empty);
+                if (!this.downloadedFiles.ContainsKey(key))
+                {
+                    Console.Out.WriteLine(StringTable.Lookup(1269179233) + text);
+                    this.remote.MoveFile(text, Path.GetDirectoryName(key.Trim(new char[]
+                    {
+                        '\\'
+                    })));
+                    // Once Archive is cleared, the file is picked up again only if its write time
+                    // passes the saved tick.
+                    this.ClearArchiveFlag(text);
+                }
+            }
+            Console.Out.WriteLine(result ? StringTable.Lookup(1269179141) : StringTable.Lookup(1269179152));
+            // Cleared so that the next pass starts with no downloaded names.
+            this.downloadedFiles.Clear();
+            return result;
+        }
+
+        private void CollectChangedFiles()
+        {
+            ArrayList arrayList = new ArrayList();
+            this.CollectChangedFilesRecursive(this.rootFolder, arrayList);
+            this.changedFiles = new string[arrayList.Count];
+            arrayList.CopyTo(this.changedFiles);
+        }
+
+        private void CollectChangedFilesRecursive(string folder, ArrayList list)
+        {
+            this.CollectChangedFilesIn(folder, list);
+            string[] directories = Directory.GetDirectories(folder);
+            string[] entries = directories;
+            for (int i = 0; i < entries.Length; i++)
+            {
+                string subFolder = entries[i];
+                this.CollectChangedFilesRecursive(subFolder, list);
+            }
+        }
+
+        private void CollectChangedFilesIn(string folder, ArrayList list)
+        {
+            string[] files = Directory.GetFiles(folder);
+            string[] entries = files;
+            for (int i = 0; i < entries.Length; i++)
+            {
+                string text = entries[i];
+                // An exact string match works because GetFiles prefixes results with the folder as
+                // given, which is the same form Path.Combine produced. Only files at the root
+                // level can match.
+                if (!(text == this.stateFilePath) && !(text == this.excludedFilePath))
+                {
+                    FileAttributes attributes = File.GetAttributes(text);
+                    long ticks = File.GetLastWriteTime(text).Ticks;
+                    if (ticks > this.state.ew)
+                    {
+                        list.Add(text);
+                    }
+                    else if ((attributes & FileAttributes.Archive) > (FileAttributes)0)
+                    {
+                        // An Archive-flagged file with an older time is bumped to now.
+                        // ApplyRemoteChanges then treats it as a local edit and overwrites it only
+                        // with a newer remote copy.
+                        File.SetLastWriteTime(text, DateTime.Now);
+                        list.Add(text);
+                    }
+                }
+            }
+        }
+
+        private void Synchronize()
+        {
+            this.state = this.LoadState();
+            this.CollectChangedFiles();
+            int num = this.remote.GetRevision();
+            bool flag = this.HasPendingFiles();
+            if (!this.remote.IsAvailable())
+            {
+                Console.Out.WriteLine(StringTable.Lookup(1269179192));
+                // Returning here skips SaveState, so the next run retries from the old state.
+                return;
+            }
+            if (num == 0)
+            {
+                Console.Out.WriteLine(StringTable.Lookup(1269179089));
+                // Revision 0 means the remote is empty. Resetting the tick to 0 makes every local
+                // file count as changed on the rescan.
+                this.state.ew = 0L;
+                this.state.ev = 0;
+                this.CollectChangedFiles();
+                this.PushLocalChanges();
+            }
+            else if (num == this.state.ev && flag)
+            {
+                // Same revision with local edits: push only.
+                Console.Out.WriteLine(StringTable.Lookup(1269179133));
+                this.PushLocalChanges();
+            }
+            else if (num > this.state.ev && !flag)
+            {
+                // Remote is newer and nothing is pending locally: pull only.
+                Console.Out.WriteLine(StringTable.Lookup(1269179019));
+                this.ApplyRemoteChanges();
+            }
+            else if (num > this.state.ev && flag)
+            {
+                // Pull first so that downloaded files are recorded and skipped by the push.
+                Console.Out.WriteLine(StringTable.Lookup(1269178963));
+                this.ApplyRemoteChanges();
+                this.PushLocalChanges();
+            }
+            else
+            {
+                // Reached when the revision is unchanged with nothing pending, or when the remote
+                // is behind. Only logging happens, and state is still saved.
+                Console.Out.WriteLine(StringTable.Lookup(1269178999));
+                Console.Out.WriteLine(StringTable.Lookup(1269178984) + this.remote.GetRevision());
+                Console.Out.WriteLine(StringTable.Lookup(1269178880) + this.state.ew);
+            }
+            // Read again because pushing may have advanced the revision. The next run compares
+            // against this value.
+            num = this.remote.GetRevision();
+            Console.Out.WriteLine(StringTable.Lookup(1269178933) + num.ToString());
+            this.SaveState(num);
+            this.ListFiles();
+            this.remote.Lock();
+        }
+
+        public void Run()
+        {
+            this.Synchronize();
+        }
+
+        private ISyncRemote remote;
+
+        private string rootFolder;
+
+        private SyncState state;
+
+        private string stateFilePath;
+
+        private string excludedFilePath;
+
+        private string[] changedFiles;
+
+        private Hashtable downloadedFiles = new Hashtable();
+    }

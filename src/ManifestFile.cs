@@ -1,0 +1,9 @@
+public sealed class ManifestFile
+{
+    public string Path;
+    public ulong Size;
+
+    public ManifestFile()
+    {
+    }
+}

@@ -326,7 +326,7 @@
             this.CollectChangedFiles();
             int num = this.remote.GetRevision();
             bool flag = this.HasPendingFiles();
-            if (!this.remote.IsAvailable())
+            if (!this.remote.AcquireLock())
             {
                 Console.Out.WriteLine(StringTable.Lookup(1269179192));
                 // Returning here skips SaveState, so the next run retries from the old state.

@@ -182,7 +182,7 @@
                 }
                 return;
             }
-            FolderSynchronizer synchronizer = new FolderSynchronizer(AppPaths.GetInstance().GetFolder(LogLevel.Repository), communityRepository);
+            FolderSynchronizer synchronizer = new FolderSynchronizer(AppPaths.GetInstance().GetFolder(FolderKind.SharedFolder), communityRepository);
             try
             {
                 synchronizer.Run();

@@ -8,12 +8,12 @@ public sealed class Updater
     private Manifest manifest;
     private RepositoryInfo repository;
     private string manifestPath;
-    private Downloader downloader;
+    private DownloadManager downloader;
 
     public Updater(RepositoryInfo repository)
     {
         this.repository = repository;
-        this.downloader = new Downloader();
+        this.downloader = new DownloadManager();
     }
 
     private void DownloadManifest()
@@ -26,7 +26,7 @@ public sealed class Updater
         }
         try
         {
-            this.downloader.Download(this.repository.Description, this.repository.RootPath);
+            this.downloader.DownloadToFolder(this.repository.Description, this.repository.RootPath);
         }
         catch
         {
@@ -73,7 +73,7 @@ public sealed class Updater
         {
             try
             {
-                this.downloader.Download(file.Path, this.repository.RootPath);
+                this.downloader.DownloadToFolder(file.Path, this.repository.RootPath);
             }
             catch
             {

@@ -1,0 +1,6 @@
+public struct FileEntry
+{
+    public string Name;
+    public long LastModified;
+    public byte[] Data;
+}

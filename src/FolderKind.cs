@@ -1,0 +1,13 @@
+public enum FolderKind
+{
+    ApplicationFolder,
+    SystemFolder,
+    SharedFolder,
+    VariableFolder,
+    DataFolder,
+    UserFolder,
+    CacheFolder,
+    UserSubFolder,
+    BackupFolder,
+    RegisteredFolder
+}

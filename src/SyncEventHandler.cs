@@ -1,0 +1,1 @@
+public delegate void SyncEventHandler(object sender, SyncEventArgs e);

@@ -1,0 +1,1 @@
+public delegate void SyncStatusHandler(object sender, SyncStatusEventArgs e);

@@ -8,6 +8,6 @@ if ! dpkg -s mono-complete >/dev/null 2>&1; then
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mono-complete >/dev/null
 fi
 dotnet build tests/BackEnd.Tests.csproj -c Release -nologo -v q
-runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
+runner=$(dotnet nuget locals global-packages --list | sed "s/^global-packages: //")xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
 mono "$runner" tests/bin/Release/net48/BackEnd.Tests.dll -noshadow -appdomains denied | tee /tmp/backend-tests.log
 awk '/Total: /{gsub(",", ""); print $3 - $5 - $7 - $9 " passed, " $5 + $7 " failed"}' /tmp/backend-tests.log

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Xunit;
 
-public sealed class DownloadTests : IDisposable
+public sealed class DownloadTests
 {
     private readonly TestHttpServer server = new TestHttpServer();
 
@@ -12,11 +12,6 @@ public sealed class DownloadTests : IDisposable
     {
         new Random(7).NextBytes(this.data);
         this.server.Add("data.bin", this.data, "application/octet-stream");
-    }
-
-    public void Dispose()
-    {
-        this.server.Dispose();
     }
 
     [Fact]

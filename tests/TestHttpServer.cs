@@ -6,9 +6,10 @@ using System.Threading;
 
 /// <summary>
 /// A small HTTP server on 127.0.0.1 for the tests: it serves the files added to it and answers a
-/// "Range: bytes=N-" request with 206 and the bytes from N on.
+/// "Range: bytes=N-" request with 206 and the bytes from N on. It is never closed: Mono aborts
+/// at exit when a listener was closed while a client still kept its connection.
 /// </summary>
-internal sealed class TestHttpServer : IDisposable
+internal sealed class TestHttpServer
 {
     private readonly HttpListener listener = new HttpListener();
     private readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
@@ -43,11 +44,6 @@ internal sealed class TestHttpServer : IDisposable
             this.files[name] = data;
             this.types[name] = contentType;
         }
-    }
-
-    public void Dispose()
-    {
-        this.listener.Close();
     }
 
     private void Serve()

@@ -6,14 +6,9 @@ using System.Text;
 using System.Xml;
 using Xunit;
 
-public sealed class UpdaterTests : IDisposable
+public sealed class UpdaterTests
 {
     private readonly TestHttpServer server = new TestHttpServer();
-
-    public void Dispose()
-    {
-        this.server.Dispose();
-    }
 
     [Theory]
     [InlineData("Product", "1.5", false, false, true)]

@@ -100,8 +100,10 @@ public sealed class AppPaths
             case FolderKind.BackupFolder:
                 return this.GetFolder(FolderKind.DataFolder) + StringTable.Lookup(1269178824);
             case FolderKind.RegisteredFolder:
-                RegistryKey key = Registry.CurrentUser.OpenSubKey(StringTable.Lookup(1269178871), true);
-                return (string) key.GetValue(StringTable.Lookup(1269178754));
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(StringTable.Lookup(1269178871), true))
+                {
+                    return key == null ? null : (string) key.GetValue(StringTable.Lookup(1269178754));
+                }
         }
         return null;
     }

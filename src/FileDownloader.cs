@@ -183,7 +183,7 @@
             WebRequest webRequest = this.CreateRequest(uri);
             this.response = webRequest.GetResponse();
             FileDownloader.ValidateResponse(this.response, uri);
-            string fileName = Path.GetFileName(this.response.ResponseUri.ToString());
+            string fileName = Path.GetFileName(this.response.ResponseUri.LocalPath);
             string text = Path.Combine(folder, fileName);
             // With no known length, a partial file cannot be told from a complete one, so any
             // existing copy is removed.
@@ -202,9 +202,10 @@
                 }
                 this.downloadedLength = new FileInfo(text).Length;
                 // A local file longer than the server's copy is stale. It is dropped, and the
-                // first response is read from the start.
+                // first response is read from the start, counting from zero.
                 if (this.downloadedLength > length)
                 {
+                    this.downloadedLength = 0L;
                     File.Delete(text);
                     return;
                 }
@@ -213,7 +214,7 @@
                     // Asks for the bytes from the current local length onward.
                     this.response.Close();
                     webRequest = this.CreateRequest(uri);
-                    ((HttpWebRequest)webRequest).AddRange((int)this.downloadedLength);
+                    ((HttpWebRequest)webRequest).AddRange(this.downloadedLength);
                     this.response = webRequest.GetResponse();
                     // Any status other than 206 means the whole file is coming back. The local
                     // copy is dropped and counting restarts at zero.

@@ -36,9 +36,15 @@
                 return result;
             }
             BinaryReader binaryReader = new BinaryReader(fileStream);
-            result.ew = binaryReader.ReadInt64();
-            result.ev = binaryReader.ReadInt32();
-            binaryReader.Close();
+            try
+            {
+                result.ew = binaryReader.ReadInt64();
+                result.ev = binaryReader.ReadInt32();
+            }
+            finally
+            {
+                binaryReader.Close();
+            }
             return result;
         }
 

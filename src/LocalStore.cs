@@ -20,31 +20,37 @@ public sealed class LocalStore : ISyncRemote
     public void WriteManifest(FileEntry[] entries, string fileName, long since)
     {
         XmlTextWriter writer = new XmlTextWriter(fileName, Encoding.UTF8);
-        writer.Formatting = Formatting.Indented;
-        writer.Indentation = 3;
-        writer.IndentChar = ' ';
-        writer.WriteStartDocument();
-        writer.WriteStartElement(StringTable.Lookup(1269178529));
-        writer.WriteStartAttribute(StringTable.Lookup(1269179848), null);
-        writer.WriteString(since.ToString());
-        writer.WriteEndAttribute();
-        writer.WriteStartAttribute(StringTable.Lookup(1269179901), null);
-        writer.WriteString(this.GetRevision().ToString());
-        writer.WriteEndAttribute();
-        foreach (FileEntry entry in entries)
+        try
         {
-            writer.WriteStartElement(StringTable.Lookup(1269178453));
-            writer.WriteStartAttribute(StringTable.Lookup(1269178433), null);
-            writer.WriteString(entry.Name);
+            writer.Formatting = Formatting.Indented;
+            writer.Indentation = 3;
+            writer.IndentChar = ' ';
+            writer.WriteStartDocument();
+            writer.WriteStartElement(StringTable.Lookup(1269178529));
+            writer.WriteStartAttribute(StringTable.Lookup(1269179848), null);
+            writer.WriteString(since.ToString());
             writer.WriteEndAttribute();
-            writer.WriteStartAttribute(StringTable.Lookup(1269178444), null);
-            writer.WriteString(entry.LastModified.ToString());
+            writer.WriteStartAttribute(StringTable.Lookup(1269179901), null);
+            writer.WriteString(this.GetRevision().ToString());
             writer.WriteEndAttribute();
+            foreach (FileEntry entry in entries)
+            {
+                writer.WriteStartElement(StringTable.Lookup(1269178453));
+                writer.WriteStartAttribute(StringTable.Lookup(1269178433), null);
+                writer.WriteString(entry.Name);
+                writer.WriteEndAttribute();
+                writer.WriteStartAttribute(StringTable.Lookup(1269178444), null);
+                writer.WriteString(entry.LastModified.ToString());
+                writer.WriteEndAttribute();
+                writer.WriteEndElement();
+            }
             writer.WriteEndElement();
+            writer.WriteEndDocument();
         }
-        writer.WriteEndElement();
-        writer.WriteEndDocument();
-        writer.Close();
+        finally
+        {
+            writer.Close();
+        }
     }
 
     public FileEntry[] FetchUpdates(long since)
@@ -102,8 +108,15 @@ public sealed class LocalStore : ISyncRemote
             return 0;
         }
         BinaryReader reader = new BinaryReader(input);
-        int num = reader.ReadInt32();
-        reader.Close();
+        int num;
+        try
+        {
+            num = reader.ReadInt32();
+        }
+        finally
+        {
+            reader.Close();
+        }
         return num;
     }
 
@@ -165,8 +178,7 @@ public sealed class LocalStore : ISyncRemote
         }
         File.Copy(source, path, true);
         this.SetFileTimes(path, lastWriteTime);
-        this.IncrementRevision();
-        return true;
+        return this.IncrementRevision() > 0;
     }
 
     public bool CopyFile(string name, string destination)
@@ -190,11 +202,16 @@ public sealed class LocalStore : ISyncRemote
             Directory.CreateDirectory(Path.GetDirectoryName(path));
         }
         BinaryWriter writer = new BinaryWriter(File.Create(path));
-        writer.Write(entry.Data);
-        writer.Close();
+        try
+        {
+            writer.Write(entry.Data);
+        }
+        finally
+        {
+            writer.Close();
+        }
         this.SetFileTimes(path, time.ToLocalTime());
-        this.IncrementRevision();
-        return true;
+        return this.IncrementRevision() > 0;
     }
 
     public FileEntry GetFile(string name)

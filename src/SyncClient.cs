@@ -68,8 +68,14 @@ public sealed class SyncClient : ISyncRemote
             Directory.CreateDirectory(Path.GetDirectoryName(path));
         }
         BinaryWriter writer = new BinaryWriter(File.Create(path));
-        writer.Write(file.Data);
-        writer.Close();
+        try
+        {
+            writer.Write(file.Data);
+        }
+        finally
+        {
+            writer.Close();
+        }
         return true;
     }
 }

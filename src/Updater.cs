@@ -18,7 +18,7 @@ public sealed class Updater
 
     private void DownloadManifest()
     {
-        string fileName = Path.GetFileName(this.repository.Description);
+        string fileName = Path.GetFileName(this.repository.Description.Split('?', '#')[0]);
         this.manifestPath = Path.Combine(this.repository.RootPath, fileName);
         if (File.Exists(this.manifestPath))
         {

@@ -23,4 +23,10 @@ public sealed class AppPathsTests
         again.EnsureFolders();
         Assert.False(again.IsFirstRun());
     }
+
+    [Fact]
+    public void AFolderThatIsNotRegisteredIsNull()
+    {
+        Assert.Null(new AppPaths(TestFolders.Create()).GetFolder(FolderKind.RegisteredFolder));
+    }
 }

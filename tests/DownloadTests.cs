@@ -41,6 +41,36 @@ public sealed class DownloadTests
     }
 
     [Fact]
+    public void ResumesAPartialCopyOfMoreThan2GiB()
+    {
+        string path = TestFolders.Create() + "large.bin";
+        long skipped = 1L << 31;
+        this.server.Add("large.bin", skipped, this.data, "application/octet-stream");
+        using (FileStream stream = File.Create(path))
+        {
+            stream.SetLength(skipped);
+        }
+
+        new DownloadManager().DownloadToFolder(this.server.Url + "large.bin", Path.GetDirectoryName(path));
+
+        Assert.Equal(new string[] { "bytes=2147483648-" }, this.server.Ranges.ToArray());
+        Assert.Equal(skipped + this.data.Length, new FileInfo(path).Length);
+        File.Delete(path);
+    }
+
+    [Fact]
+    public void NamesTheFileWithoutTheQuery()
+    {
+        string folder = TestFolders.Create();
+        DownloadManager manager = new DownloadManager();
+
+        manager.DownloadToFolder(this.server.Url + "data.bin?v=2", folder);
+
+        Assert.Equal(Path.GetFullPath(folder + "data.bin"), manager.GetDownloadedPath());
+        Assert.Equal(this.data, File.ReadAllBytes(folder + "data.bin"));
+    }
+
+    [Fact]
     public void AnHtmlPageIsReportedAsNotFound()
     {
         string url = this.server.Url + "page.bin";

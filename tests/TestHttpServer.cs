@@ -6,7 +6,8 @@ using System.Threading;
 
 /// <summary>
 /// A small HTTP server on 127.0.0.1 for the tests: it serves the files added to it and answers a
-/// "Range: bytes=N-" request with 206 and the bytes from N on. It is never closed: Mono aborts
+/// "Range: bytes=N-" request with 206 and the bytes from N on. A file may begin with bytes that it
+/// does not hold: a request that starts among them gets the headers, and then the connection drops. It is never closed: Mono aborts
 /// at exit when a listener was closed while a client still kept its connection.
 /// </summary>
 internal sealed class TestHttpServer
@@ -14,6 +15,7 @@ internal sealed class TestHttpServer
     private readonly HttpListener listener = new HttpListener();
     private readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
     private readonly Dictionary<string, string> types = new Dictionary<string, string>();
+    private readonly Dictionary<string, long> skipped = new Dictionary<string, long>();
 
     public readonly string Url = "http://127.0.0.1:" + TestHttpServer.GetFreePort() + "/";
 
@@ -39,10 +41,16 @@ internal sealed class TestHttpServer
 
     public void Add(string name, byte[] data, string contentType)
     {
+        this.Add(name, 0L, data, contentType);
+    }
+
+    public void Add(string name, long skipped, byte[] data, string contentType)
+    {
         lock (this.files)
         {
             this.files[name] = data;
             this.types[name] = contentType;
+            this.skipped[name] = skipped;
         }
     }
 
@@ -65,10 +73,12 @@ internal sealed class TestHttpServer
         string name = context.Request.Url.AbsolutePath.TrimStart('/');
         byte[] data;
         string contentType;
+        long skipped;
         lock (this.files)
         {
             this.files.TryGetValue(name, out data);
             this.types.TryGetValue(name, out contentType);
+            this.skipped.TryGetValue(name, out skipped);
         }
         if (data == null)
         {
@@ -76,7 +86,7 @@ internal sealed class TestHttpServer
             context.Response.Close();
             return;
         }
-        int start = 0;
+        long start = 0;
         string range = context.Request.Headers["Range"];
         if (range != null)
         {
@@ -84,13 +94,19 @@ internal sealed class TestHttpServer
             {
                 this.Ranges.Add(range);
             }
-            start = int.Parse(range.Substring("bytes=".Length).TrimEnd('-'));
+            start = long.Parse(range.Substring("bytes=".Length).Split('-')[0]);
             context.Response.StatusCode = 206;
-            context.Response.AddHeader("Content-Range", "bytes " + start + "-" + (data.Length - 1) + "/" + data.Length);
+            context.Response.AddHeader("Content-Range", "bytes " + start + "-" + (skipped + data.Length - 1) + "/" + (skipped + data.Length));
         }
         context.Response.ContentType = contentType;
-        context.Response.ContentLength64 = data.Length - start;
-        context.Response.OutputStream.Write(data, start, data.Length - start);
+        context.Response.ContentLength64 = skipped + data.Length - start;
+        if (start < skipped)
+        {
+            context.Response.OutputStream.Write(data, 0, 0);
+            context.Response.Abort();
+            return;
+        }
+        context.Response.OutputStream.Write(data, (int) (start - skipped), (int) (skipped + data.Length - start));
         context.Response.Close();
     }
 }

@@ -23,7 +23,7 @@ public sealed class UpdaterTests
         File.WriteAllText(staging + "stale.txt", "stale");
         this.server.Add("payload.txt", Encoding.UTF8.GetBytes("payload"), "text/plain");
         this.server.Add("update.xml", this.BuildManifest(needsAdmin), "text/xml");
-        List<string> args = new List<string> { "update", this.server.Url + "update.xml", staging, product, version };
+        List<string> args = new List<string> { "update", this.server.Url + "update.xml?v=2", staging, product, version };
         if (admin)
         {
             args.Add("admin");
@@ -55,7 +55,7 @@ public sealed class UpdaterTests
         writer.WriteAttributeString(StringTable.Lookup(1269179569), yes);
         writer.WriteAttributeString(StringTable.Lookup(1269179626), needsAdmin ? yes : "no");
         writer.WriteStartElement(StringTable.Lookup(1269179559));
-        UpdaterTests.WriteElement(writer, 1269179485, 1269182166, this.server.Url + "payload.txt");
+        UpdaterTests.WriteElement(writer, 1269179485, 1269182166, this.server.Url + "payload.txt?v=2");
         writer.WriteEndElement();
         writer.WriteStartElement(StringTable.Lookup(1269179475));
         UpdaterTests.WriteElement(writer, 1269179511, 1269179490, "payload.txt", 1269179497, "copy.txt");

@@ -7,8 +7,9 @@ using System.Threading;
 /// <summary>
 /// A small HTTP server on 127.0.0.1 for the tests: it serves the files added to it and answers a
 /// "Range: bytes=N-" request with 206 and the bytes from N on. A file may begin with bytes that it
-/// does not hold: a request that starts among them gets the headers, and then the connection drops. It is never closed: Mono aborts
-/// at exit when a listener was closed while a client still kept its connection.
+/// does not hold: a request that starts among them gets the headers, and then the connection drops.
+/// It is never closed: Mono aborts at exit when a listener was closed while a client still kept its
+/// connection.
 /// </summary>
 internal sealed class TestHttpServer
 {
@@ -102,6 +103,7 @@ internal sealed class TestHttpServer
         context.Response.ContentLength64 = skipped + data.Length - start;
         if (start < skipped)
         {
+            // Writing nothing sends the headers.
             context.Response.OutputStream.Write(data, 0, 0);
             context.Response.Abort();
             return;

@@ -38,8 +38,8 @@
             BinaryReader binaryReader = new BinaryReader(fileStream);
             try
             {
-                result.ew = binaryReader.ReadInt64();
-                result.ev = binaryReader.ReadInt32();
+                result.LastSyncTicks = binaryReader.ReadInt64();
+                result.Revision = binaryReader.ReadInt32();
             }
             finally
             {
@@ -171,7 +171,7 @@
             bool result = true;
             // The stored local ticks are converted to UTC before asking the remote. Entry times
             // are treated as UTC throughout.
-            FileEntry[] array = this.remote.FetchUpdates(new DateTime(this.state.ew).ToUniversalTime().Ticks);
+            FileEntry[] array = this.remote.FetchUpdates(new DateTime(this.state.LastSyncTicks).ToUniversalTime().Ticks);
             Console.Out.WriteLine(StringTable.Lookup(1269178471));
             FileEntry[] entries = array;
             for (int i = 0; i < entries.Length; i++)
@@ -195,7 +195,7 @@
                 }
                 // A file written after the last sync counts as a local edit. The newer timestamp
                 // decides which copy wins.
-                bool changedLocally = num > this.state.ew;
+                bool changedLocally = num > this.state.LastSyncTicks;
                 if (changedLocally)
                 {
                     Console.Out.WriteLine(StringTable.Lookup(1269178369) + entry.Name);
@@ -310,7 +310,7 @@
                 {
                     FileAttributes attributes = File.GetAttributes(text);
                     long ticks = File.GetLastWriteTime(text).Ticks;
-                    if (ticks > this.state.ew)
+                    if (ticks > this.state.LastSyncTicks)
                     {
                         list.Add(text);
                     }
@@ -343,24 +343,24 @@
                 Console.Out.WriteLine(StringTable.Lookup(1269179089));
                 // Revision 0 means the remote is empty. Resetting the tick to 0 makes every local
                 // file count as changed on the rescan.
-                this.state.ew = 0L;
-                this.state.ev = 0;
+                this.state.LastSyncTicks = 0L;
+                this.state.Revision = 0;
                 this.CollectChangedFiles();
                 this.PushLocalChanges();
             }
-            else if (num == this.state.ev && flag)
+            else if (num == this.state.Revision && flag)
             {
                 // Same revision with local edits: push only.
                 Console.Out.WriteLine(StringTable.Lookup(1269179133));
                 this.PushLocalChanges();
             }
-            else if (num > this.state.ev && !flag)
+            else if (num > this.state.Revision && !flag)
             {
                 // Remote is newer and nothing is pending locally: pull only.
                 Console.Out.WriteLine(StringTable.Lookup(1269179019));
                 this.ApplyRemoteChanges();
             }
-            else if (num > this.state.ev && flag)
+            else if (num > this.state.Revision && flag)
             {
                 // Pull first so that downloaded files are recorded and skipped by the push.
                 Console.Out.WriteLine(StringTable.Lookup(1269178963));
@@ -373,7 +373,7 @@
                 // is behind. Only logging happens, and state is still saved.
                 Console.Out.WriteLine(StringTable.Lookup(1269178999));
                 Console.Out.WriteLine(StringTable.Lookup(1269178984) + this.remote.GetRevision());
-                Console.Out.WriteLine(StringTable.Lookup(1269178880) + this.state.ew);
+                Console.Out.WriteLine(StringTable.Lookup(1269178880) + this.state.LastSyncTicks);
             }
             // Read again because pushing may have advanced the revision. The next run compares
             // against this value.

@@ -1,15 +1,16 @@
     /// <summary>
-    /// The saved state of a folder: ew is the local ticks of the last pass, ev the remote revision.
+    /// The saved state of a folder: LastSyncTicks is the local ticks of the last pass, Revision
+    /// the remote revision.
     /// </summary>
     internal struct SyncState
     {
         public SyncState(long ticks, int revision)
         {
-            this.ew = ticks;
-            this.ev = revision;
+            this.LastSyncTicks = ticks;
+            this.Revision = revision;
         }
 
-        public long ew;
+        public long LastSyncTicks;
 
-        public int ev;
+        public int Revision;
     }

@@ -261,7 +261,7 @@
                 if (!this.downloadedFiles.ContainsKey(key))
                 {
                     Console.Out.WriteLine(StringTable.Lookup(1269179233) + text);
-                    this.remote.MoveFile(text, Path.GetDirectoryName(key.Trim(new char[]
+                    this.remote.UploadFile(text, Path.GetDirectoryName(key.Trim(new char[]
                     {
                         '\\'
                     })));
@@ -381,7 +381,7 @@
             Console.Out.WriteLine(StringTable.Lookup(1269178933) + num.ToString());
             this.SaveState(num);
             this.ListFiles();
-            this.remote.Lock();
+            this.remote.ReleaseLock();
         }
 
         public void Run()

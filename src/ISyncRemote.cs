@@ -6,9 +6,9 @@ public interface ISyncRemote
 
     bool AcquireLock();
 
-    bool Lock();
+    bool ReleaseLock();
 
-    bool MoveFile(string source, string folder);
+    bool UploadFile(string source, string folder);
 
     bool CopyFile(string name, string destination);
 }

@@ -149,7 +149,7 @@ public sealed class LocalStore : ISyncRemote
         return true;
     }
 
-    public bool Lock()
+    public bool ReleaseLock()
     {
         try
         { 
@@ -168,7 +168,7 @@ public sealed class LocalStore : ISyncRemote
         File.SetLastWriteTime(path, lastWriteTime);
     }
 
-    public bool MoveFile(string source, string folder)
+    public bool UploadFile(string source, string folder)
     {
         string path = Path.Combine(Path.Combine(rootPath, folder.Trim(new char[] {'\\'})), Path.GetFileName(source));
         DateTime lastWriteTime = File.GetLastWriteTime(source);

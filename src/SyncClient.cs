@@ -34,7 +34,7 @@ public sealed class SyncClient : ISyncRemote
         return this.service.Lock();
     }
 
-    public bool Lock()
+    public bool ReleaseLock()
     {
         return this.service.Unlock();
     }
@@ -49,7 +49,7 @@ public sealed class SyncClient : ISyncRemote
         return this.service.GetFile(name);
     }
 
-    public bool MoveFile(string source, string folder)
+    public bool UploadFile(string source, string folder)
     {
         FileEntry entry;
         entry = new FileEntry();

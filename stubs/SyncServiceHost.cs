@@ -70,7 +70,7 @@ public sealed class SyncServiceHost
 
     public bool Unlock()
     {
-        return this.GetStore().Lock();
+        return this.GetStore().ReleaseLock();
     }
 
     public bool PutFile(FileEntry entry)

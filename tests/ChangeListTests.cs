@@ -14,12 +14,12 @@ public sealed class ChangeListTests
         string source = TestFolders.Create();
         LocalStore local = new LocalStore(store);
         File.WriteAllText(source + "old.txt", "old");
-        local.MoveFile(source + "old.txt", string.Empty);
+        local.UploadFile(source + "old.txt", string.Empty);
         Thread.Sleep(50);
         long since = DateTime.UtcNow.Ticks;
         Thread.Sleep(50);
         File.WriteAllText(source + "new.txt", "new");
-        local.MoveFile(source + "new.txt", "sub");
+        local.UploadFile(source + "new.txt", "sub");
 
         Assert.Equal(0, Program.Main(new string[] { "list", store, source + "list.xml", since.ToString() }));
 

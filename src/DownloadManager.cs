@@ -141,7 +141,7 @@
                 downloader.Download(uri, folder);
                 // Same name derivation as FileDownloader.Download, so both refer to the same local
                 // file.
-                string fileName = Path.GetFileName(downloader.GetResponse2().ResponseUri.LocalPath);
+                string fileName = Path.GetFileName(downloader.GetResponse().ResponseUri.LocalPath);
                 this.downloadedPath = Path.GetFullPath(Path.Combine(folder, fileName));
                 if (!File.Exists(this.downloadedPath))
                 {

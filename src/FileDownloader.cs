@@ -148,7 +148,7 @@
             this.proxy = value;
         }
 
-        public WebResponse GetResponse2()
+        public WebResponse GetResponse()
         {
             this.EnsureNotDisposed();
             return this.response;
@@ -195,7 +195,7 @@
             {
                 // Only HTTP can resume. For other schemes the old file is deleted, and the first
                 // response streams the whole file.
-                if (!(this.GetResponse2() is HttpWebResponse))
+                if (!(this.GetResponse() is HttpWebResponse))
                 {
                     File.Delete(text);
                     return;
@@ -218,7 +218,7 @@
                     this.response = webRequest.GetResponse();
                     // Any status other than 206 means the whole file is coming back. The local
                     // copy is dropped and counting restarts at zero.
-                    if (((HttpWebResponse)this.GetResponse2()).StatusCode != HttpStatusCode.PartialContent)
+                    if (((HttpWebResponse)this.GetResponse()).StatusCode != HttpStatusCode.PartialContent)
                     {
                         File.Delete(text);
                         this.downloadedLength = 0L;

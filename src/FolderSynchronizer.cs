@@ -71,27 +71,25 @@
 
         private void ListFiles()
         {
-            ArrayList arrayList = new ArrayList();
-            this.ListFilesRecursive(this.rootFolder, arrayList);
+            ArrayList list = new ArrayList();
+            this.ListFilesRecursive(this.rootFolder, list);
         }
 
         private void ListFilesRecursive(string folder, ArrayList list)
         {
             string[] files = Directory.GetFiles(folder);
-            string[] entries = files;
-            for (int i = 0; i < entries.Length; i++)
+            for (int i = 0; i < files.Length; i++)
             {
-                string text = entries[i];
-                if (!(text == this.stateFilePath) && !(text == this.excludedFilePath))
+                string path = files[i];
+                if (path != this.stateFilePath && path != this.excludedFilePath)
                 {
-                    list.Add(text.Replace(this.rootFolder, string.Empty).Trim(new char[]
+                    list.Add(path.Replace(this.rootFolder, string.Empty).Trim(new char[]
                     {
                         '\\'
                     }));
                 }
             }
-            entries = Directory.GetDirectories(folder);
-            string[] directories = entries;
+            string[] directories = Directory.GetDirectories(folder);
             for (int i = 0; i < directories.Length; i++)
             {
                 string subFolder = directories[i];
@@ -109,7 +107,7 @@
 
         private FileEntry[] ReadEntries(string path)
         {
-            ArrayList arrayList = new ArrayList();
+            ArrayList list = new ArrayList();
             XmlTextReader xmlTextReader = new XmlTextReader(path);
             // With no resolver, external entities and DTDs are not fetched.
             xmlTextReader.XmlResolver = null;
@@ -125,44 +123,44 @@
                         {
                             // A missing attribute leaves Name null or LastModified 0.
                             // Convert.ToInt64 throws FormatException on a non-numeric value.
-                            FileEntry value = default(FileEntry);
+                            FileEntry entry = default(FileEntry);
                             if (xmlTextReader.MoveToAttribute(StringTable.Lookup(1269178433)))
                             {
-                                value.Name = xmlTextReader.Value;
+                                entry.Name = xmlTextReader.Value;
                             }
                             if (xmlTextReader.MoveToAttribute(StringTable.Lookup(1269178444)))
                             {
-                                value.LastModified = Convert.ToInt64(xmlTextReader.Value);
+                                entry.LastModified = Convert.ToInt64(xmlTextReader.Value);
                             }
-                            arrayList.Add(value);
+                            list.Add(entry);
                         }
                     }
                 }
             }
             xmlTextReader.Close();
-            FileEntry[] array = new FileEntry[arrayList.Count];
-            arrayList.CopyTo(array);
-            return array;
+            FileEntry[] entries = new FileEntry[list.Count];
+            list.CopyTo(entries);
+            return entries;
         }
 
         private bool DownloadEntry(FileEntry entry)
         {
-            string text = Path.Combine(this.rootFolder, entry.Name.Trim(new char[]
+            string path = Path.Combine(this.rootFolder, entry.Name.Trim(new char[]
             {
                 '\\'
             }));
             // Names that resolve outside the root, such as ones containing "..", are skipped.
-            if (!this.IsInsideRoot(text))
+            if (!this.IsInsideRoot(path))
             {
                 return false;
             }
             this.remote.CopyFile(entry.Name, this.rootFolder);
             // Entry ticks are applied as UTC. Clearing Archive keeps the file from counting as a
             // local change on the next scan.
-            File.SetLastWriteTimeUtc(text, new DateTime(entry.LastModified));
-            FileAttributes attributes = File.GetAttributes(text);
+            File.SetLastWriteTimeUtc(path, new DateTime(entry.LastModified));
+            FileAttributes attributes = File.GetAttributes(path);
             attributes &= ~FileAttributes.Archive;
-            File.SetAttributes(text, attributes);
+            File.SetAttributes(path, attributes);
             return true;
         }
 
@@ -171,35 +169,34 @@
             bool result = true;
             // The stored local ticks are converted to UTC before asking the remote. Entry times
             // are treated as UTC throughout.
-            FileEntry[] array = this.remote.FetchUpdates(new DateTime(this.state.LastSyncTicks).ToUniversalTime().Ticks);
+            FileEntry[] entries = this.remote.FetchUpdates(new DateTime(this.state.LastSyncTicks).ToUniversalTime().Ticks);
             Console.Out.WriteLine(StringTable.Lookup(1269178471));
-            FileEntry[] entries = array;
             for (int i = 0; i < entries.Length; i++)
             {
                 FileEntry entry = entries[i];
-                string text = Path.Combine(this.rootFolder, entry.Name.Trim(new char[]
+                string path = Path.Combine(this.rootFolder, entry.Name.Trim(new char[]
                 {
                     '\\'
                 }));
-                if (!this.IsInsideRoot(text))
+                if (!this.IsInsideRoot(path))
                 {
                     continue;
                 }
                 // GetLastWriteTime does not throw for a missing file, so the Exists check is what
                 // forces 0 there.
-                DateTime lastWriteTime = File.GetLastWriteTime(text);
-                long num = 0L;
-                if (File.Exists(text))
+                DateTime lastWriteTime = File.GetLastWriteTime(path);
+                long localTicks = 0L;
+                if (File.Exists(path))
                 {
-                    num = lastWriteTime.Ticks;
+                    localTicks = lastWriteTime.Ticks;
                 }
                 // A file written after the last sync counts as a local edit. The newer timestamp
                 // decides which copy wins.
-                bool changedLocally = num > this.state.LastSyncTicks;
+                bool changedLocally = localTicks > this.state.LastSyncTicks;
                 if (changedLocally)
                 {
                     Console.Out.WriteLine(StringTable.Lookup(1269178369) + entry.Name);
-                    if (new DateTime(entry.LastModified).ToLocalTime().Ticks > num)
+                    if (new DateTime(entry.LastModified).ToLocalTime().Ticks > localTicks)
                     {
                         Console.Out.WriteLine(StringTable.Lookup(1269178430));
                         this.DownloadEntry(entry);
@@ -207,7 +204,7 @@
                         // key here. Hashtable.Add throws if the same name appears twice in one
                         // pass.
                         this.downloadedFiles.Add(entry.Name, 0);
-                        this.ClearArchiveFlag(text);
+                        this.ClearArchiveFlag(path);
                     }
                     else
                     {
@@ -219,7 +216,7 @@
                     // There is no local edit, so the remote copy overwrites unconditionally.
                     Console.Out.WriteLine(StringTable.Lookup(1269179273) + entry.Name);
                     this.DownloadEntry(entry);
-                    this.ClearArchiveFlag(text);
+                    this.ClearArchiveFlag(path);
                 }
             }
             Console.Out.WriteLine(result ? StringTable.Lookup(1269179219) : StringTable.Lookup(1269179326));
@@ -251,23 +248,22 @@
         {
             bool result = true;
             Console.Out.WriteLine(StringTable.Lookup(1269179204));
-            string[] array = this.changedFiles;
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < this.changedFiles.Length; i++)
             {
-                string text = array[i];
+                string path = this.changedFiles[i];
                 // Stripping the root leaves the relative path. Its directory part is passed to the
                 // remote as the target folder.
-                string key = text.Replace(this.rootFolder, string.Empty);
+                string key = path.Replace(this.rootFolder, string.Empty);
                 if (!this.downloadedFiles.ContainsKey(key))
                 {
-                    Console.Out.WriteLine(StringTable.Lookup(1269179233) + text);
-                    this.remote.UploadFile(text, Path.GetDirectoryName(key.Trim(new char[]
+                    Console.Out.WriteLine(StringTable.Lookup(1269179233) + path);
+                    this.remote.UploadFile(path, Path.GetDirectoryName(key.Trim(new char[]
                     {
                         '\\'
                     })));
                     // Once Archive is cleared, the file is picked up again only if its write time
                     // passes the saved tick.
-                    this.ClearArchiveFlag(text);
+                    this.ClearArchiveFlag(path);
                 }
             }
             Console.Out.WriteLine(result ? StringTable.Lookup(1269179141) : StringTable.Lookup(1269179152));
@@ -278,20 +274,19 @@
 
         private void CollectChangedFiles()
         {
-            ArrayList arrayList = new ArrayList();
-            this.CollectChangedFilesRecursive(this.rootFolder, arrayList);
-            this.changedFiles = new string[arrayList.Count];
-            arrayList.CopyTo(this.changedFiles);
+            ArrayList list = new ArrayList();
+            this.CollectChangedFilesRecursive(this.rootFolder, list);
+            this.changedFiles = new string[list.Count];
+            list.CopyTo(this.changedFiles);
         }
 
         private void CollectChangedFilesRecursive(string folder, ArrayList list)
         {
             this.CollectChangedFilesIn(folder, list);
             string[] directories = Directory.GetDirectories(folder);
-            string[] entries = directories;
-            for (int i = 0; i < entries.Length; i++)
+            for (int i = 0; i < directories.Length; i++)
             {
-                string subFolder = entries[i];
+                string subFolder = directories[i];
                 this.CollectChangedFilesRecursive(subFolder, list);
             }
         }
@@ -299,28 +294,27 @@
         private void CollectChangedFilesIn(string folder, ArrayList list)
         {
             string[] files = Directory.GetFiles(folder);
-            string[] entries = files;
-            for (int i = 0; i < entries.Length; i++)
+            for (int i = 0; i < files.Length; i++)
             {
-                string text = entries[i];
+                string path = files[i];
                 // An exact string match works because GetFiles prefixes results with the folder as
                 // given, which is the same form Path.Combine produced. Only files at the root
                 // level can match.
-                if (!(text == this.stateFilePath) && !(text == this.excludedFilePath))
+                if (path != this.stateFilePath && path != this.excludedFilePath)
                 {
-                    FileAttributes attributes = File.GetAttributes(text);
-                    long ticks = File.GetLastWriteTime(text).Ticks;
+                    FileAttributes attributes = File.GetAttributes(path);
+                    long ticks = File.GetLastWriteTime(path).Ticks;
                     if (ticks > this.state.LastSyncTicks)
                     {
-                        list.Add(text);
+                        list.Add(path);
                     }
-                    else if ((attributes & FileAttributes.Archive) > (FileAttributes)0)
+                    else if ((attributes & FileAttributes.Archive) > 0)
                     {
                         // An Archive-flagged file with an older time is bumped to now.
                         // ApplyRemoteChanges then treats it as a local edit and overwrites it only
                         // with a newer remote copy.
-                        File.SetLastWriteTime(text, DateTime.Now);
-                        list.Add(text);
+                        File.SetLastWriteTime(path, DateTime.Now);
+                        list.Add(path);
                     }
                 }
             }
@@ -330,15 +324,15 @@
         {
             this.state = this.LoadState();
             this.CollectChangedFiles();
-            int num = this.remote.GetRevision();
-            bool flag = this.HasPendingFiles();
+            int revision = this.remote.GetRevision();
+            bool hasPendingFiles = this.HasPendingFiles();
             if (!this.remote.AcquireLock())
             {
                 Console.Out.WriteLine(StringTable.Lookup(1269179192));
                 // Returning here skips SaveState, so the next run retries from the old state.
                 return;
             }
-            if (num == 0)
+            if (revision == 0)
             {
                 Console.Out.WriteLine(StringTable.Lookup(1269179089));
                 // Revision 0 means the remote is empty. Resetting the tick to 0 makes every local
@@ -348,19 +342,19 @@
                 this.CollectChangedFiles();
                 this.PushLocalChanges();
             }
-            else if (num == this.state.Revision && flag)
+            else if (revision == this.state.Revision && hasPendingFiles)
             {
                 // Same revision with local edits: push only.
                 Console.Out.WriteLine(StringTable.Lookup(1269179133));
                 this.PushLocalChanges();
             }
-            else if (num > this.state.Revision && !flag)
+            else if (revision > this.state.Revision && !hasPendingFiles)
             {
                 // Remote is newer and nothing is pending locally: pull only.
                 Console.Out.WriteLine(StringTable.Lookup(1269179019));
                 this.ApplyRemoteChanges();
             }
-            else if (num > this.state.Revision && flag)
+            else if (revision > this.state.Revision && hasPendingFiles)
             {
                 // Pull first so that downloaded files are recorded and skipped by the push.
                 Console.Out.WriteLine(StringTable.Lookup(1269178963));
@@ -377,9 +371,9 @@
             }
             // Read again because pushing may have advanced the revision. The next run compares
             // against this value.
-            num = this.remote.GetRevision();
-            Console.Out.WriteLine(StringTable.Lookup(1269178933) + num.ToString());
-            this.SaveState(num);
+            revision = this.remote.GetRevision();
+            Console.Out.WriteLine(StringTable.Lookup(1269178933) + revision.ToString());
+            this.SaveState(revision);
             this.ListFiles();
             this.remote.ReleaseLock();
         }

@@ -65,22 +65,21 @@ public sealed class LocalStore : ISyncRemote
     private void CollectFolder(string folder, long since, ArrayList list)
     {
         this.CollectFiles(folder, since, list);
-        foreach (string str in Directory.GetDirectories(folder))
+        foreach (string subFolder in Directory.GetDirectories(folder))
         {
-            this.CollectFolder(str, since, list);
+            this.CollectFolder(subFolder, since, list);
         }
     }
 
     private void CollectFiles(string folder, long since, ArrayList list)
     {
-        string[] files = Directory.GetFiles(folder);
-        foreach (string str in files)
+        foreach (string file in Directory.GetFiles(folder))
         {
-            if (((str != this.revisionFile) && (str != this.lockFile)) && (File.GetCreationTimeUtc(str).Ticks > since))
+            if (((file != this.revisionFile) && (file != this.lockFile)) && (File.GetCreationTimeUtc(file).Ticks > since))
             {
                 FileEntry entry = default(FileEntry);
-                entry.Name = str.Replace(rootPath, string.Empty);
-                entry.LastModified = File.GetLastWriteTimeUtc(str).Ticks;
+                entry.Name = file.Replace(rootPath, string.Empty);
+                entry.LastModified = File.GetLastWriteTimeUtc(file).Ticks;
                 list.Add(entry);
             }
         }
@@ -108,16 +107,16 @@ public sealed class LocalStore : ISyncRemote
             return 0;
         }
         BinaryReader reader = new BinaryReader(input);
-        int num;
+        int revision;
         try
         {
-            num = reader.ReadInt32();
+            revision = reader.ReadInt32();
         }
         finally
         {
             reader.Close();
         }
-        return num;
+        return revision;
     }
 
     private int IncrementRevision()
@@ -184,12 +183,12 @@ public sealed class LocalStore : ISyncRemote
     public bool CopyFile(string name, string destination)
     {
         string path = Path.Combine(rootPath, name.Trim(new char[] {'\\'}));
-        string str2 = Path.Combine(destination, name.Trim(new char[] {'\\'}));
-        if (!Directory.Exists(Path.GetDirectoryName(str2)))
+        string destinationPath = Path.Combine(destination, name.Trim(new char[] {'\\'}));
+        if (!Directory.Exists(Path.GetDirectoryName(destinationPath)))
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(str2));
+            Directory.CreateDirectory(Path.GetDirectoryName(destinationPath));
         }
-        File.Copy(path, str2, true);
+        File.Copy(path, destinationPath, true);
         return true;
     }
 
@@ -216,8 +215,7 @@ public sealed class LocalStore : ISyncRemote
 
     public FileEntry GetFile(string name)
     {
-        FileEntry entry;
-        entry = new FileEntry();
+        FileEntry entry = new FileEntry();
         string path = Path.Combine(rootPath, name.Trim(new char[] {'\\'}));
         entry.Name = name;
         entry.LastModified = File.GetLastWriteTimeUtc(path).Ticks;

@@ -51,8 +51,7 @@ public sealed class SyncClient : ISyncRemote
 
     public bool UploadFile(string source, string folder)
     {
-        FileEntry entry;
-        entry = new FileEntry();
+        FileEntry entry = new FileEntry();
         entry.Name = Path.Combine(folder.Trim(new char[] {'\\'}), Path.GetFileName(source));
         entry.LastModified = File.GetLastWriteTimeUtc(source).Ticks;
         entry.Data = File.ReadAllBytes(source);

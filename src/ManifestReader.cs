@@ -11,10 +11,10 @@ public sealed class ManifestReader
 
     public static Manifest ReadFile(string path)
     {
-        FileStream strm = File.Open(path, FileMode.Open, FileAccess.Read);
-        Manifest obj2 = Read(strm);
-        strm.Close();
-        return obj2;
+        FileStream stream = File.Open(path, FileMode.Open, FileAccess.Read);
+        Manifest manifest = Read(stream);
+        stream.Close();
+        return manifest;
     }
 
     private static Manifest Read(FileStream stream)

@@ -171,11 +171,11 @@
                 // finished is not raised.
                 communityRepository = new SyncClient(this.serverAddress, this.accountName);
             }
-            catch (Exception value)
+            catch (Exception exception)
             {
-                Console.Out.WriteLine(StringTable.Lookup(1269178701) + value.ToString());
+                Console.Out.WriteLine(StringTable.Lookup(1269178701) + exception.ToString());
                 this.running = false;
-                Console.Out.WriteLine(StringTable.Lookup(1269178641) + value.ToString());
+                Console.Out.WriteLine(StringTable.Lookup(1269178641) + exception.ToString());
                 if (this.failedHandler != null)
                 {
                     this.failedHandler(this, null);
@@ -187,9 +187,9 @@
             {
                 synchronizer.Run();
             }
-            catch (Exception value2)
+            catch (Exception exception)
             {
-                Console.Out.WriteLine(StringTable.Lookup(1269178577) + value2.ToString());
+                Console.Out.WriteLine(StringTable.Lookup(1269178577) + exception.ToString());
                 if (this.failedHandler != null)
                 {
                     this.failedHandler(this, null);

@@ -152,14 +152,14 @@ public sealed class Updater
     private void ClearFolder()
     {
         string[] files = Directory.GetFiles(this.repository.RootPath);
-        foreach (string str in files)
+        foreach (string file in files)
         {
-            File.Delete(str);
+            File.Delete(file);
         }
         string[] directories = Directory.GetDirectories(this.repository.RootPath);
-        foreach (string str2 in directories)
+        foreach (string directory in directories)
         {
-            Directory.Delete(str2, true);
+            Directory.Delete(directory, true);
         }
     }
 

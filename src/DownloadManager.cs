@@ -45,8 +45,7 @@
         {
             if (this.completedHandler != null)
             {
-                SyncEventArgs value = new SyncEventArgs();
-                this.completedHandler(this, value);
+                this.completedHandler(this, new SyncEventArgs());
             }
         }
 
@@ -54,8 +53,7 @@
         {
             if (this.messageHandler != null)
             {
-                SyncStatusEventArgs value = new SyncStatusEventArgs(message);
-                this.messageHandler(this, value);
+                this.messageHandler(this, new SyncStatusEventArgs(message));
             }
         }
 
@@ -145,15 +143,14 @@
                 this.downloadedPath = Path.GetFullPath(Path.Combine(folder, fileName));
                 if (!File.Exists(this.downloadedPath))
                 {
-                    FileStream fileStream = File.Create(this.downloadedPath);
-                    fileStream.Close();
+                    File.Create(this.downloadedPath).Close();
                 }
                 buffer = new byte[1024];
                 int read;
                 // Starts at the byte count already on disk. A complete file yields Stream.Null, so
                 // nothing is read.
-                long num = downloader.GetDownloadedLength();
-                while ((read = downloader.GetResponseStream().Read(buffer, 0, 1024)) > 0)
+                long position = downloader.GetDownloadedLength();
+                while ((read = downloader.GetResponseStream().Read(buffer, 0, buffer.Length)) > 0)
                 {
                     // Checked after a chunk has been read, so that chunk is discarded.
                     if (this.cancelled)
@@ -162,7 +159,7 @@
                         this.OnMessage(ResourceStrings.GetCancelledMessage());
                         break;
                     }
-                    num += (long)read;
+                    position += read;
                     DownloadManager.AppendToFile(buffer, read, this.downloadedPath);
                 }
             }

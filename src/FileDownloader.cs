@@ -48,12 +48,10 @@
         /// </summary>
         private long GetContentLength(Uri uri)
         {
-            long length = -1L;
             using (WebResponse webResponse = this.CreateRequest(uri).GetResponse())
             {
-                length = webResponse.ContentLength;
+                return webResponse.ContentLength;
             }
-            return length;
         }
 
         private WebRequest CreateRequest(Uri uri)
@@ -100,12 +98,10 @@
 
         public bool IsDisposed()
         {
-            bool result;
             lock (this)
             {
-                result = this.disposed;
+                return this.disposed;
             }
-            return result;
         }
 
         public Stream GetResponseStream()
@@ -184,29 +180,29 @@
             this.response = webRequest.GetResponse();
             FileDownloader.ValidateResponse(this.response, uri);
             string fileName = Path.GetFileName(this.response.ResponseUri.LocalPath);
-            string text = Path.Combine(folder, fileName);
+            string path = Path.Combine(folder, fileName);
             // With no known length, a partial file cannot be told from a complete one, so any
             // existing copy is removed.
-            if (!this.HasKnownLength() && File.Exists(text))
+            if (!this.HasKnownLength() && File.Exists(path))
             {
-                File.Delete(text);
+                File.Delete(path);
             }
-            if (this.HasKnownLength() && File.Exists(text))
+            if (this.HasKnownLength() && File.Exists(path))
             {
                 // Only HTTP can resume. For other schemes the old file is deleted, and the first
                 // response streams the whole file.
                 if (!(this.GetResponse() is HttpWebResponse))
                 {
-                    File.Delete(text);
+                    File.Delete(path);
                     return;
                 }
-                this.downloadedLength = new FileInfo(text).Length;
+                this.downloadedLength = new FileInfo(path).Length;
                 // A local file longer than the server's copy is stale. It is dropped, and the
                 // first response is read from the start, counting from zero.
                 if (this.downloadedLength > length)
                 {
                     this.downloadedLength = 0L;
-                    File.Delete(text);
+                    File.Delete(path);
                     return;
                 }
                 if (this.downloadedLength < length)
@@ -220,7 +216,7 @@
                     // copy is dropped and counting restarts at zero.
                     if (((HttpWebResponse)this.GetResponse()).StatusCode != HttpStatusCode.PartialContent)
                     {
-                        File.Delete(text);
+                        File.Delete(path);
                         this.downloadedLength = 0L;
                     }
                 }

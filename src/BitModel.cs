@@ -10,7 +10,7 @@
                 uint start = 1u << 9 - level - 1;
                 for (uint end = 1u << 9 - level, index = start; index < end; index += 1u)
                 {
-                    BitModel.prices[(int)index] = (uint)(level << 6) + (end - index << 6 >> 9 - level - 1);
+                    BitModel.prices[index] = (uint)(level << 6) + (end - index << 6 >> 9 - level - 1);
                 }
             }
         }
@@ -42,7 +42,7 @@
             }
             else
             {
-                encoder.low += (ulong)bound;
+                encoder.low += bound;
                 encoder.range -= bound;
                 this.prob -= this.prob >> 5;
             }
@@ -63,12 +63,12 @@
 
         public uint GetPriceZero()
         {
-            return BitModel.prices[(int)(this.prob >> 2)];
+            return BitModel.prices[this.prob >> 2];
         }
 
         public uint GetPriceOne()
         {
-            return BitModel.prices[(int)(2048u - this.prob >> 2)];
+            return BitModel.prices[2048u - this.prob >> 2];
         }
 
         private uint prob;

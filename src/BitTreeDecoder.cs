@@ -10,7 +10,7 @@
         {
             for (uint i = 1u; i < 1 << this.numBitLevels; i += 1u)
             {
-                this.models[(int)i].Reset();
+                this.models[i].Reset();
             }
         }
 
@@ -23,7 +23,7 @@
             uint m = 1u;
             for (int num = this.numBitLevels; num > 0; num--)
             {
-                m = (m << 1) + this.models[(int)m].Decode(decoder);
+                m = (m << 1) + this.models[m].Decode(decoder);
             }
             return m - (1u << this.numBitLevels);
         }
@@ -37,7 +37,7 @@
             uint symbol = 0u;
             for (int num = 0; num < this.numBitLevels; num++)
             {
-                uint bit = this.models[(int)m].Decode(decoder);
+                uint bit = this.models[m].Decode(decoder);
                 m <<= 1;
                 m += bit;
                 symbol |= bit << num;

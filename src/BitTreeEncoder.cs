@@ -17,7 +17,7 @@
         {
             for (uint i = 1u; i < 1 << this.numBitLevels; i += 1u)
             {
-                this.models[(int)i].Reset();
+                this.models[i].Reset();
             }
         }
 
@@ -31,7 +31,7 @@
             {
                 num--;
                 uint bit = symbol >> num & 1u;
-                this.models[(int)m].EncodeBit(encoder, bit);
+                this.models[m].EncodeBit(encoder, bit);
                 m = (m << 1 | bit);
             }
         }
@@ -44,7 +44,7 @@
             for (uint num = 0u; num < this.numBitLevels; num += 1u)
             {
                 uint bit = symbol & 1u;
-                this.models[(int)m].EncodeBit(encoder, bit);
+                this.models[m].EncodeBit(encoder, bit);
                 m = (m << 1 | bit);
                 symbol >>= 1;
             }
@@ -59,7 +59,7 @@
             {
                 num--;
                 uint bit = symbol >> num & 1u;
-                price += this.models[(int)m].GetPrice(bit);
+                price += this.models[m].GetPrice(bit);
                 m = (m << 1) + bit;
             }
             return price;
@@ -73,7 +73,7 @@
             {
                 uint bit = symbol & 1u;
                 symbol >>= 1;
-                price += this.models[(int)m].GetPrice(bit);
+                price += this.models[m].GetPrice(bit);
                 m = (m << 1 | bit);
             }
             return price;

@@ -54,7 +54,7 @@
         {
             // Must mirror RangeDecoder.GetThreshold and Decode: divide range by total first, then
             // scale by start.
-            this.low += (ulong)(start * (this.range /= total));
+            this.low += start * (this.range /= total);
             this.range *= size;
             while (this.range < 16777216u)
             {
@@ -84,7 +84,7 @@
             }
             this.cacheSize += 1u;
             // The uint cast drops the carry, and the shift drops the byte just handled.
-            this.low = (ulong)((uint)this.low << 8);
+            this.low = (uint)this.low << 8;
         }
 
         public void EncodeDirectBits(uint value, int numTotalBits)
@@ -95,7 +95,7 @@
                 this.range >>= 1;
                 if ((value >> num & 1u) == 1u)
                 {
-                    this.low += (ulong)this.range;
+                    this.low += this.range;
                 }
                 if (this.range < 16777216u)
                 {
@@ -115,7 +115,7 @@
             }
             else
             {
-                this.low += (ulong)newBound;
+                this.low += newBound;
                 this.range -= newBound;
             }
             while (this.range < 16777216u)
@@ -129,7 +129,7 @@
         {
             // Counts bytes already written, plus the pending cached bytes, plus 4 for what is
             // still held in low.
-            return (long)this.cacheSize + this.stream.Position - this.startPosition + 4L;
+            return this.cacheSize + this.stream.Position - this.startPosition + 4L;
         }
 
         private Stream stream;

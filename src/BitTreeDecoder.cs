@@ -21,7 +21,7 @@
         public uint Decode(RangeDecoder decoder)
         {
             uint m = 1u;
-            for (int num = this.numBitLevels; num > 0; num--)
+            for (int bitIndex = this.numBitLevels; bitIndex > 0; bitIndex--)
             {
                 m = (m << 1) + this.models[m].Decode(decoder);
             }
@@ -35,12 +35,12 @@
         {
             uint m = 1u;
             uint symbol = 0u;
-            for (int num = 0; num < this.numBitLevels; num++)
+            for (int bitIndex = 0; bitIndex < this.numBitLevels; bitIndex++)
             {
                 uint bit = this.models[m].Decode(decoder);
                 m <<= 1;
                 m += bit;
-                symbol |= bit << num;
+                symbol |= bit << bitIndex;
             }
             return symbol;
         }
@@ -53,12 +53,12 @@
         {
             uint m = 1u;
             uint symbol = 0u;
-            for (int num = 0; num < numBitLevels; num++)
+            for (int bitIndex = 0; bitIndex < numBitLevels; bitIndex++)
             {
                 uint bit = models[startIndex + m].Decode(decoder);
                 m <<= 1;
                 m += bit;
-                symbol |= bit << num;
+                symbol |= bit << bitIndex;
             }
             return symbol;
         }

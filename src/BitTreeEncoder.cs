@@ -26,11 +26,11 @@
             // Bits go most significant first. Example with 3 levels and symbol 5 (101): nodes 1, 3
             // and 6 are used.
             uint m = 1u;
-            int num = this.numBitLevels;
-            while (num > 0)
+            int bitIndex = this.numBitLevels;
+            while (bitIndex > 0)
             {
-                num--;
-                uint bit = symbol >> num & 1u;
+                bitIndex--;
+                uint bit = symbol >> bitIndex & 1u;
                 this.models[m].EncodeBit(encoder, bit);
                 m = (m << 1 | bit);
             }
@@ -41,7 +41,7 @@
             // Bits go least significant first. Example with 3 levels and symbol 6 (110): bits 0,
             // 1, 1 use nodes 1, 2 and 5.
             uint m = 1u;
-            for (uint num = 0u; num < this.numBitLevels; num += 1u)
+            for (uint bitIndex = 0u; bitIndex < this.numBitLevels; bitIndex += 1u)
             {
                 uint bit = symbol & 1u;
                 this.models[m].EncodeBit(encoder, bit);
@@ -54,11 +54,11 @@
         {
             uint price = 0u;
             uint m = 1u;
-            int num = this.numBitLevels;
-            while (num > 0)
+            int bitIndex = this.numBitLevels;
+            while (bitIndex > 0)
             {
-                num--;
-                uint bit = symbol >> num & 1u;
+                bitIndex--;
+                uint bit = symbol >> bitIndex & 1u;
                 price += this.models[m].GetPrice(bit);
                 m = (m << 1) + bit;
             }
@@ -69,7 +69,7 @@
         {
             uint price = 0u;
             uint m = 1u;
-            for (int num = this.numBitLevels; num > 0; num--)
+            for (int bitIndex = this.numBitLevels; bitIndex > 0; bitIndex--)
             {
                 uint bit = symbol & 1u;
                 symbol >>= 1;
@@ -87,7 +87,7 @@
         {
             uint price = 0u;
             uint m = 1u;
-            for (int num = numBitLevels; num > 0; num--)
+            for (int bitIndex = numBitLevels; bitIndex > 0; bitIndex--)
             {
                 uint bit = symbol & 1u;
                 symbol >>= 1;
@@ -100,7 +100,7 @@
         public static void EncodeTree(BitModel[] models, uint startIndex, RangeEncoder encoder, int numBitLevels, uint symbol)
         {
             uint m = 1u;
-            for (int num = 0; num < numBitLevels; num++)
+            for (int bitIndex = 0; bitIndex < numBitLevels; bitIndex++)
             {
                 uint bit = symbol & 1u;
                 models[startIndex + m].EncodeBit(encoder, bit);

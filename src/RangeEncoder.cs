@@ -89,11 +89,11 @@
 
         public void EncodeDirectBits(uint value, int numTotalBits)
         {
-            int num = numTotalBits - 1;
-            while (num >= 0)
+            int bitIndex = numTotalBits - 1;
+            while (bitIndex >= 0)
             {
                 this.range >>= 1;
-                if ((value >> num & 1u) == 1u)
+                if ((value >> bitIndex & 1u) == 1u)
                 {
                     this.low += this.range;
                 }
@@ -102,7 +102,7 @@
                     this.range <<= 8;
                     this.ShiftLow();
                 }
-                num--;
+                bitIndex--;
             }
         }
 
